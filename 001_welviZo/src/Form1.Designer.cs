@@ -790,9 +790,9 @@ namespace welviZo
 
 
         public static readonly string StorageConnectionString = "DefaultEndpointsProtocol=https;AccountName=YOUR_ACCOUNT_NAME_1;AccountKey=YOUR_ACCOUNT_KEY_1;EndpointSuffix=core.windows.net";
-        public static readonly string StorageConnectionStringCCCfiles = "DefaultEndpointsProtocol=https;AccountName=YOUR_ACCOUNT_NAME_2;AccountKey=YOUR_ACCOUNT_KEY_2;EndpointSuffix=core.windows.net";
-        public static readonly string StorageConnectionStringProgramUpdates = "DefaultEndpointsProtocol=https;AccountName=YOUR_ACCOUNT_NAME_3;AccountKey=YOUR_ACCOUNT_KEY_3;EndpointSuffix=core.windows.net";
-        public static readonly string StorageConnectionStringDatabaseUpload = "DefaultEndpointsProtocol=https;AccountName=YOUR_ACCOUNT_NAME_4;AccountKey=YOUR_ACCOUNT_KEY_4;EndpointSuffix=core.windows.net";
+        public static readonly string StorageConnectionStringCCCfiles = ConfigurationManager.AppSettings.Get("storagecccfiles");
+        public static readonly string StorageConnectionStringProgramUpdates = ConfigurationManager.AppSettings.Get("storageprogramupdates");
+        public static readonly string StorageConnectionStringDatabaseUpload = ConfigurationManager.AppSettings.Get("storagedatabaseupload");
 
         private static Microsoft.WindowsAzure.Storage.CloudStorageAccount account;
         private static Microsoft.WindowsAzure.Storage.Blob.CloudBlobClient client;
@@ -924,7 +924,7 @@ namespace welviZo
                 // but needs to skip checking for the instance of the program.
                 rerunstartup = false;
 
-                AppPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\";
+                AppPath = Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) + Path.DirectorySeparatorChar;
                 if (AppPath.StartsWith("file:"))
                 {
                     AppPath = AppPath.Substring(6);
@@ -932,7 +932,7 @@ namespace welviZo
 
 
                 // Logging setup
-                LogFolder = AppPath + "Logs\\";
+                LogFolder = Path.Combine(AppPath, "Logs") + Path.DirectorySeparatorChar;
                 InitLog();
                 PurgeLogFile();
                 LogAdd("Start------------");
@@ -958,13 +958,13 @@ namespace welviZo
                     runMode = System.Configuration.ConfigurationManager.AppSettings.Get("mode").ToLower();
                     if (runMode == "prod")
                     {
-                        AzureBaseURL = "https://api.example";
+                        AzureBaseURL = ConfigurationManager.AppSettings.Get("apiurl");
                         myConnectionString = "Server=tcp:sqlserver.example,1433;Initial Catalog=mmx;Persist Security Info=False;User ID=YOUR_DB_USER;Password=YOUR_DB_PASSWORD;MultipleActiveResultSets=False;Encrypt=True;TrustServerCertificate=False;Connection Timeout=30";
                         MainForm.labelRunMode.Text = "Production";
                     }
                     else
                     {
-                        AzureBaseURL = "https://api-test.example";
+                        AzureBaseURL = ConfigurationManager.AppSettings.Get("apiurltest");
 
                         myConnectionString = "Server=tcp:sqlserver.example,1433;Initial Catalog=mmx;Persist Security Info=False;User ID=YOUR_DB_USER;Password=YOUR_DB_PASSWORD;MultipleActiveResultSets=False;Encrypt=True;TrustServerCertificate=False;Connection Timeout=30";
                         MainForm.labelRunMode.Text = "Test";
@@ -1077,7 +1077,7 @@ namespace welviZo
             try
             {
                 using (var client = new WebClient())
-                using (client.OpenRead("http://clients3.google.com/generate_204"))
+                using (client.OpenRead(ConfigurationManager.AppSettings.Get("internetcheckurl")))
                     return true;
             }
             catch
@@ -1101,9 +1101,9 @@ namespace welviZo
                 string appPath = "";
                 string dir_path = ConfigurationManager.AppSettings.Get("directorypath");
                 if (String.IsNullOrEmpty(dir_path))
-                    appPath = AppPath.EndsWith("\\") ? AppPath : AppPath + "\\";
+                    appPath = AppPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ? AppPath : AppPath + Path.DirectorySeparatorChar;
                 else
-                    appPath =  dir_path.EndsWith("\\") ? dir_path : dir_path + "\\";
+                    appPath =  dir_path.EndsWith(Path.DirectorySeparatorChar.ToString()) ? dir_path : dir_path + Path.DirectorySeparatorChar;
 
                 // First attempt to read from the program folder
                 if (File.Exists(appPath + @"Materials Manager.ini"))
@@ -1659,7 +1659,7 @@ namespace welviZo
                     using (querytables qtbls = new querytables())
                     {
                         qtbls.m_shopid = LocalShopID;
-                        qtbls.m_exepath = LocalProgramPath + "\\";
+                        qtbls.m_exepath = LocalProgramPath + Path.DirectorySeparatorChar;
                         qtbls.m_mdbname = Path.GetFileName(LocaldBPath);
                         qtbls.getTables(true);
                     }
@@ -1719,7 +1719,7 @@ namespace welviZo
                 clsDisplay.Note("Next Sync at: " + nextsyncD);
                 EnableProcessTimer();
                 processSyncing = false;
-                using (StreamWriter w = new StreamWriter(LocalProgramPath + "\\process.txt"))
+                using (StreamWriter w = new StreamWriter(Path.Combine(LocalProgramPath, "process.txt")))
                 {
                     w.WriteLine(0); // keep_running
                 }
@@ -1811,8 +1811,8 @@ namespace welviZo
                 }
                 else
                 {
-                    if (!xmlDIR.EndsWith("\\"))
-                        xmlDIR += "\\";
+                    if (!xmlDIR.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                        xmlDIR += Path.DirectorySeparatorChar;
 
 
                     clsDisplay.Note("Ready to send invoice xmlro file...");
@@ -1858,11 +1858,11 @@ namespace welviZo
                 string strFilename = ConfigurationManager.AppSettings.Get("cccimportfilename");
                 string xmlDIR = Path.Combine(LocalProgramPath, "CCC");
 
-                if (!xmlDIR.EndsWith("\\"))
-                    xmlDIR += "\\";
+                if (!xmlDIR.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    xmlDIR += Path.DirectorySeparatorChar;
 
-                if (!strFilepath.EndsWith("\\"))
-                    strFilepath += "\\";
+                if (!strFilepath.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    strFilepath += Path.DirectorySeparatorChar;
 
                 string pathString = Path.Combine(strFilepath, strFilename);
                 string xmlString = Path.Combine(xmlDIR, strFilename);
@@ -2158,7 +2158,7 @@ namespace welviZo
                     }
                 }
             }
-            String ldbp = LocaldBPath.ToLowerInvariant();
+            String ldbp = LocaldBPath;
             ds.WriteXmlSchema(ldbp.Replace(".mdb", ".schema.xml"));
             ds.WriteXml(ldbp.Replace(".mdb", ".xml"));
         }

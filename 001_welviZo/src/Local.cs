@@ -195,6 +195,15 @@ namespace welviZo
         public Boolean issuccessful { get; set; } = false;
     }
 
+    /// <summary>
+    /// Answer of the sign-in service: the access token and how many seconds it stays valid.
+    /// </summary>
+    public class APITokenResultMsg
+    {
+        public string access_token { get; set; } = "";
+        public int expires_in { get; set; } = 0;
+    }
+
 
 
 }

@@ -1,4 +1,4 @@
-namespace welviZo
+namespace welviZo.logs
 {
     public class clientlogmodel
     {
