@@ -711,7 +711,7 @@ namespace welviZo
 
         private void mnuViewLog_Click(object sender, EventArgs e)
         {
-            string Logfile = Path.Combine(LocalProgramPath, "Logs", "log.txt");
+            string Logfile = LogFullName;
 
             try
             {
@@ -732,7 +732,7 @@ namespace welviZo
 
         private void mnuDeleteLog_Click(object sender, EventArgs e)
         {
-            string Logfile = Path.Combine(LocalProgramPath, "Logs", "log.txt");
+            string Logfile = LogFullName;
 
             try
             {
@@ -1656,6 +1656,11 @@ namespace welviZo
 
                 if(LocalShopID.Length > 0)
                 {
+                    if (!GetToken())
+                    {
+                        GetNewToken();
+                        GetToken();
+                    }
                     using (querytables qtbls = new querytables())
                     {
                         qtbls.m_shopid = LocalShopID;
@@ -1663,11 +1668,16 @@ namespace welviZo
                         qtbls.m_mdbname = Path.GetFileName(LocaldBPath);
                         qtbls.getTables(true);
                     }
+                    CheckForDBFiles();
                     CheckForAndImportROFile();
                     CheckForAndSendROFile();
 
 
                     CheckForAndSendCSV();
+                    UploadInvoices();
+                    DownloadProducts();
+                    DownloadProductConversions();
+                    MarkConversionsDownloaded();
 
                     int hour = DateTime.Now.Hour;
                     int minute = DateTime.Now.Minute;
@@ -1682,6 +1692,8 @@ namespace welviZo
                         {
                             if ((2 * hour + minsOverHalfHour) == DatabaseSyncIndex)
                             {
+                                Db2XML();
+                                Upsyncdb();
                                 // set the next time to upload db file.
                                 DatabaseSyncIndex = rnd.Next(0, 12);
                                 MainForm.Invoke((MethodInvoker)delegate

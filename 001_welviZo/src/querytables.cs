@@ -128,9 +128,7 @@ namespace welviZo
                         try
                         {
 
-                            // The loop stops one short of FieldCount, so the last column is never
-                            // exported.
-                            for (int i2 = 0; i2 < objRdr.FieldCount-1; i2++)
+                            for (int i2 = 0; i2 < objRdr.FieldCount; i2++)
                             {
                                 oldfldnam = colnames[i2];
                                 oldfldval = "";

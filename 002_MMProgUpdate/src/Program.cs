@@ -162,7 +162,8 @@ namespace MMProgUpdate
                     Thread.Sleep(2000);
                     KillInstaller();
                     LogAdd("Program Update completed!");
-                    if (exitCode == RestartExitCode)
+                    // A Unix exit status keeps only the low 8 bits of the code that the installer returns.
+                    if (exitCode == (Environment.OSVersion.Platform == PlatformID.Unix ? RestartExitCode & 0xFF : RestartExitCode))
                     {
                         // if restart
                         LogAdd("Restart required, restarting...");

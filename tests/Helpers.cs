@@ -1,0 +1,152 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Mono.Data.Sqlite;
+using welviZo;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    static class Helpers
+    {
+        public const string Shop = "1001";
+        public const string Api = "http://127.0.0.1:5080";
+
+        public static string Root
+        {
+            get
+            {
+                string dir = AppDomain.CurrentDomain.BaseDirectory;
+                while (!Directory.Exists(Path.Combine(dir, "stubs")))
+                    dir = Path.GetDirectoryName(dir);
+                return dir;
+            }
+        }
+
+        /// <summary>A folder name of letters only, so that no path holds the shop id.</summary>
+        public static string TempDir(string prefix)
+        {
+            var rnd = new Random();
+            string dir = Path.Combine(Path.GetTempPath(), prefix + new string(Enumerable.Range(0, 10).Select(_ => (char)('a' + rnd.Next(26))).ToArray()));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        public static string Run(string file, string args, string workdir = null, string input = "")
+        {
+            var psi = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true, WorkingDirectory = workdir ?? Root };
+            using (var p = Process.Start(psi))
+            {
+                p.StandardInput.Write(input);
+                p.StandardInput.Close();
+                string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+                Assert.True(p.WaitForExit(120000), file + " did not end");
+                return output;
+            }
+        }
+
+        /// <summary>A stand-in Materials Manager install (stubs/make-install.sh).</summary>
+        public static string MakeInstall()
+        {
+            string dir = TempDir("mm");
+            Run("bash", "stubs/make-install.sh \"" + dir + "\"");
+            return dir + Path.DirectorySeparatorChar;
+        }
+
+        /// <summary>
+        /// The state that Start and InitData leave behind a licence check that passed, set by the test
+        /// (no licence is made): paths of the install, the shop id and the server.
+        /// </summary>
+        public static string BehindLicence(string install = null)
+        {
+            install = install ?? MakeInstall();
+            Form1.AppPath = install;
+            Form1.LogFolder = Path.Combine(install, "Logs") + Path.DirectorySeparatorChar;
+            Form1.InitLog();
+            Form1.LocalProgramPath = install;
+            Form1.LocalINIPath = install + "Materials Manager.ini";
+            Form1.LocaldBPath = install + "MMData.mdb";
+            Form1.mdbConnectionString = "Provider = Microsoft.Jet.OLEDB.4.0; Data Source = " + Form1.LocaldBPath + "; User Id = ; Password=;";
+            Form1.AzureBaseURL = Api;
+            Form1.LocalShopID = Shop;
+            Form1.Initialized = true;
+            return install;
+        }
+
+        public static object Call(string method, params object[] args)
+        {
+            return typeof(Form1).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance)
+                .Invoke(method.EndsWith("_Click") ? Form1.MainForm : null, args);
+        }
+
+        public static T Field<T>(string name, object owner = null)
+        {
+            object o = owner ?? Form1.MainForm;
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+        }
+
+        /// <summary>Runs the action on a thread of its own that makes the window as Program does.</summary>
+        public static void OnWindow(Action action)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    Form1.MainForm = new Form1();
+                    IntPtr handle = Form1.MainForm.Handle;
+                    action();
+                }
+                catch (Exception ex) { error = ex; }
+                finally
+                {
+                    if (!Form1.MainForm.IsDisposed) Form1.MainForm.Dispose();
+                    Form1.MainForm = null;
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (error != null)
+                throw new Exception("on the window: " + error.Message, error);
+        }
+
+        /// <summary>Answers the next message box with the button of that text.</summary>
+        public static void Answer(string button)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    Button b = form.Controls.OfType<Button>().FirstOrDefault(c => c.Text.Replace("&", "") == button);
+                    if (form != Form1.MainForm && b != null)
+                    {
+                        timer.Dispose();
+                        b.PerformClick();
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+        }
+
+        public static object Scalar(string db, string sql)
+        {
+            using (var conn = new SqliteConnection("Data Source=" + db))
+            {
+                conn.Open();
+                using (var cmd = new SqliteCommand(sql, conn))
+                    return cmd.ExecuteScalar();
+            }
+        }
+
+        public static string ScreenLog { get { return Form1.MainForm.txtStatus.Text; } }
+    }
+}
