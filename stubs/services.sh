@@ -14,6 +14,7 @@ fi
 [ -d "$here/node_modules/azurite" ] || (cd "$here" && npm install --no-audit --no-fund >/dev/null)
 "$here/node_modules/.bin/azurite-blob" --silent --skipApiVersionCheck --location "$run/azurite" --blobHost 127.0.0.1 --blobPort 10000 >"$run/azurite.log" 2>&1 &
 echo $! >> "$run/services.pids"
+rm -rf "$run/serverdata"
 node "$here/server.js" 5080 "$here/products.json" "$run/serverdata" >"$run/server.log" 2>&1 &
 echo $! >> "$run/services.pids"
 for port in 10000 5080; do
