@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Builds both programs, the stand-ins and the tests, and runs every test under mono. Starts what the tests
-# need when it is not running yet (Xvfb on :99, the stand-in services) and ends what it started.
+# need (Xvfb on :99 with a window manager where there is no display; the stand-in services, afresh) and
+# ends it again.
 set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build tests/Tests.csproj -nologo -v q || exit 1
@@ -12,11 +13,12 @@ if [ -z "${DISPLAY:-}" ]; then
   started+=($!)
   export DISPLAY=:99
   sleep 1
+  openbox >/dev/null 2>&1 &   # a window manager: minimizing needs one
+  started+=($!)
 fi
-if ! (echo > /dev/tcp/127.0.0.1/5080) 2>/dev/null; then
-  bash stubs/services.sh || exit 1
-  stop_services=1
-fi
+# The stand-in services start afresh, so that the server's state is the data file's.
+bash stubs/services.sh stop
+bash stubs/services.sh || exit 1
 
 mkdir -p .run
 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe tests/bin/Debug/Tests.dll -parallel none -noshadow | tee .run/tests.log
@@ -27,6 +29,6 @@ if [ -n "$summary" ]; then
   echo "$((total - failed - errors - skipped)) passed, $((failed + errors)) failed, $skipped skipped"
 fi
 
-[ -n "${stop_services:-}" ] && bash stubs/services.sh stop
+bash stubs/services.sh stop
 [ ${#started[@]} -gt 0 ] && kill "${started[@]}"
 exit $rc

@@ -81,8 +81,8 @@ namespace Tests
 
         public static object Call(string method, params object[] args)
         {
-            return typeof(Form1).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance)
-                .Invoke(method.EndsWith("_Click") ? Form1.MainForm : null, args);
+            MethodInfo info = typeof(Form1).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance);
+            return info.Invoke(info.IsStatic ? null : Form1.MainForm, args);
         }
 
         public static T Field<T>(string name, object owner = null)
@@ -91,7 +91,7 @@ namespace Tests
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
         }
 
-        /// <summary>Runs the action on a thread of its own that makes the window as Program does.</summary>
+        /// <summary>Runs the action on a thread of its own that makes and shows the window as Program does.</summary>
         public static void OnWindow(Action action)
         {
             Exception error = null;
@@ -99,8 +99,12 @@ namespace Tests
             {
                 try
                 {
+                    // Shown as Application.Run shows it: Form1_Load runs Start() (here it stops at the licence
+                    // check; the instance check is passed as on a restart), and Form1_Shown hides it to the tray.
+                    Form1.rerunstartup = true;
                     Form1.MainForm = new Form1();
-                    IntPtr handle = Form1.MainForm.Handle;
+                    Form1.MainForm.Show();
+                    Application.DoEvents();
                     action();
                 }
                 catch (Exception ex) { error = ex; }
@@ -117,24 +121,26 @@ namespace Tests
                 throw new Exception("on the window: " + error.Message, error);
         }
 
-        /// <summary>Answers the next message box with the button of that text.</summary>
-        public static void Answer(string button)
+        /// <summary>Does the action on the next dialog that opens over the window.</summary>
+        public static void OnDialog(Action<Form> action)
         {
             var timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
-                foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != Form1.MainForm && f.Visible);
+                if (dialog != null)
                 {
-                    Button b = form.Controls.OfType<Button>().FirstOrDefault(c => c.Text.Replace("&", "") == button);
-                    if (form != Form1.MainForm && b != null)
-                    {
-                        timer.Dispose();
-                        b.PerformClick();
-                        return;
-                    }
+                    timer.Dispose();
+                    action(dialog);
                 }
             };
             timer.Start();
+        }
+
+        /// <summary>Answers the next message box or dialog with the button of that text.</summary>
+        public static void Answer(string button)
+        {
+            OnDialog(dialog => dialog.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick());
         }
 
         public static object Scalar(string db, string sql)
