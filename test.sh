@@ -21,7 +21,7 @@ bash stubs/services.sh stop
 bash stubs/services.sh || exit 1
 
 mkdir -p .run
-mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe tests/bin/Debug/Tests.dll -parallel none -noshadow | tee .run/tests.log
+mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe tests/bin/Debug/Tests.dll -parallel none -noshadow | tee .run/tests.log
 rc=${PIPESTATUS[0]}
 summary=$(grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' .run/tests.log | tail -1)
 if [ -n "$summary" ]; then
