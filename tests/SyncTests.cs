@@ -11,12 +11,14 @@ namespace Tests
 {
     /// <summary>
     /// One sync (RunProcessX, on the window that Program makes) behind the licence check, against the
-    /// stand-ins: an RO file waiting in ROFilePath, an invoice csv in CCC, a newer product update in storage.
+    /// stand-ins: an RO file waiting in ROFilePath, an invoice csv in CCC, a newer product update in storage,
+    /// and the Full Product Download box ticked.
     /// </summary>
     public class SyncRun
     {
         public readonly string Install;
         public readonly string ScreenLog;
+        public bool FullSyncCleared;
         public readonly CloudBlobClient Blobs = CloudStorageAccount.Parse("UseDevelopmentStorage=true").CreateCloudBlobClient();
 
         public SyncRun()
@@ -39,8 +41,10 @@ namespace Tests
             Helpers.OnWindow(() =>
             {
                 Helpers.BehindLicence(Install);
+                Helpers.Field<System.Windows.Forms.CheckBox>("checkBoxFullSync").Checked = true;   // as "runfullsync" ticks it
                 Form1.RunProcessX();
                 screen = Helpers.ScreenLog;
+                FullSyncCleared = !Helpers.Field<System.Windows.Forms.CheckBox>("checkBoxFullSync").Checked && !Form1.RUNFULLPRODUCTSYNC;
             });
             ScreenLog = screen;
         }
@@ -115,6 +119,8 @@ namespace Tests
         [Fact]
         public void ProductsAreInsertedAndUpdated()
         {
+            Assert.Contains("Preparing full download of Products...", sync.ScreenLog);
+            Assert.True(sync.FullSyncCleared);
             Assert.Equal(3L, Helpers.Scalar(Db, "SELECT COUNT(*) FROM Up18ProductDownload"));
             Assert.Equal("Epoxy primer gray", Helpers.Scalar(Db, "SELECT ProductName FROM Up18ProductDownload WHERE AzureProductID = 5001"));
             Assert.Equal("CLEAR-2-CS", Helpers.Scalar(Db, "SELECT Barcode FROM Up18ProductDownload WHERE AzureProductID = 5002"));
