@@ -38,6 +38,14 @@ namespace Tests
             return dir;
         }
 
+        /// <summary>stubs/ first on PATH, as the start command sets it (Notepad.exe, shutdown).</summary>
+        public static void StubsFirstOnPath()
+        {
+            string stubs = Path.Combine(Root, "stubs");
+            if (!Environment.GetEnvironmentVariable("PATH").StartsWith(stubs))
+                Environment.SetEnvironmentVariable("PATH", stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
+        }
+
         public static string Run(string file, string args, string workdir = null, string input = "")
         {
             var psi = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true, WorkingDirectory = workdir ?? Root };

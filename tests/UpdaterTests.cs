@@ -16,9 +16,7 @@ namespace Tests
         {
             shutdownLog = Path.Combine(work, "shutdown.log");
             Environment.SetEnvironmentVariable("SHUTDOWN_LOG", shutdownLog);
-            string stubs = Path.Combine(Helpers.Root, "stubs");
-            if (!Environment.GetEnvironmentVariable("PATH").StartsWith(stubs))
-                Environment.SetEnvironmentVariable("PATH", stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Helpers.StubsFirstOnPath();
         }
 
         /// <summary>An update zip, alone in its folder, holding the stand-in installer as mmp20991231.exe and one program file.</summary>

@@ -15,9 +15,7 @@ namespace Tests
     {
         public WindowTests()
         {
-            string stubs = Path.Combine(Helpers.Root, "stubs");
-            if (!Environment.GetEnvironmentVariable("PATH").StartsWith(stubs))
-                Environment.SetEnvironmentVariable("PATH", stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Helpers.StubsFirstOnPath();
         }
 
         /// <summary>Lets the window manager's answers arrive.</summary>
