@@ -10,7 +10,9 @@ bash stubs/services.sh stop
 bash stubs/services.sh
 install=.run/install
 [ -f "$install/Materials Manager.ini" ] || bash stubs/make-install.sh "$install"
-cp -r 001_welviZo/bin/Debug/. "$install/"
+# The build goes into the install; a welviZo.exe.config already there (what Options saved) stays.
+[ -f "$install/welviZo.exe.config" ] || cp 001_welviZo/bin/Debug/welviZo.exe.config "$install/"
+find 001_welviZo/bin/Debug -mindepth 1 -maxdepth 1 ! -name welviZo.exe.config -exec cp -r {} "$install/" \;
 export PATH="$PWD/stubs:$PATH"
 if [ -z "${DISPLAY:-}" ]; then
   Xvfb :99 -screen 0 1280x800x24 >/dev/null 2>&1 &
