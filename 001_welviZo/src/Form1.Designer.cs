@@ -925,10 +925,6 @@ namespace welviZo
                 rerunstartup = false;
 
                 AppPath = Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) + Path.DirectorySeparatorChar;
-                if (AppPath.StartsWith("file:"))
-                {
-                    AppPath = AppPath.Substring(6);
-                }
 
 
                 // Logging setup
