@@ -19,16 +19,14 @@ namespace Tests
             Helpers.StubsFirstOnPath();
         }
 
-        /// <summary>An update zip, alone in its folder, holding the stand-in installer as mmp20991231.exe and one program file.</summary>
+        /// <summary>The stand-in update (stubs/make-update.sh), alone in its folder; with restart.required added where asked.</summary>
         string MakeUpdate(bool restart)
         {
-            string content = Directory.CreateDirectory(Path.Combine(work, "content")).FullName;
-            File.Copy(Path.Combine(Helpers.Root, "stubs", "setup", "bin", "Debug", "setup.exe"), Path.Combine(content, "mmp20991231.exe"));
-            File.WriteAllText(Path.Combine(content, "program.txt"), "new version");
+            Helpers.Run("bash", "stubs/make-update.sh \"" + work + "\"");
+            string zip = Path.Combine(work, "download", "mmp20991231.zip");
             if (restart)
-                File.WriteAllText(Path.Combine(content, "restart.required"), "");
-            string zip = Path.Combine(Directory.CreateDirectory(Path.Combine(work, "download")).FullName, "mmp20991231.zip");
-            ZipFile.CreateFromDirectory(content, zip);
+                using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Update))
+                    archive.CreateEntry("restart.required");
             return zip;
         }
 
@@ -51,7 +49,7 @@ namespace Tests
             string log = Update("\"" + zip + "\" \"" + install + "\" \"" + temp + "\" bgptest");
 
             Assert.True(bgp.WaitForExit(5000), "the background processor still runs");
-            Assert.Equal("new version", File.ReadAllText(Path.Combine(install, "program.txt")));
+            Assert.Equal("program file of update 20991231\n", File.ReadAllText(Path.Combine(install, "program.txt")));
             Assert.False(Directory.Exists(Path.GetDirectoryName(zip)));
             Assert.False(Directory.Exists(temp));
             Assert.Contains("ExitCode: 0", log);
