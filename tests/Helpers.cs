@@ -118,6 +118,8 @@ namespace Tests
                 catch (Exception ex) { error = ex; }
                 finally
                 {
+                    // The tray icon is taken down first, as CloseMainWindow does; left up, its finalizer hangs under Mono.
+                    if (!Form1.MainForm.IsDisposed) Field<NotifyIcon>("notifyIcon").Visible = false;
                     if (!Form1.MainForm.IsDisposed) Form1.MainForm.Dispose();
                     Form1.MainForm = null;
                 }
