@@ -789,7 +789,7 @@ namespace welviZo
         public static string runMode = "prod";
 
 
-        public static readonly string StorageConnectionString = "DefaultEndpointsProtocol=https;AccountName=YOUR_ACCOUNT_NAME_1;AccountKey=YOUR_ACCOUNT_KEY_1;EndpointSuffix=core.windows.net";
+        public static readonly string StorageConnectionString = ConfigurationManager.AppSettings.Get("storageconnection");
         public static readonly string StorageConnectionStringCCCfiles = ConfigurationManager.AppSettings.Get("storagecccfiles");
         public static readonly string StorageConnectionStringProgramUpdates = ConfigurationManager.AppSettings.Get("storageprogramupdates");
         public static readonly string StorageConnectionStringDatabaseUpload = ConfigurationManager.AppSettings.Get("storagedatabaseupload");
@@ -955,14 +955,14 @@ namespace welviZo
                     if (runMode == "prod")
                     {
                         AzureBaseURL = ConfigurationManager.AppSettings.Get("apiurl");
-                        myConnectionString = "Server=tcp:sqlserver.example,1433;Initial Catalog=mmx;Persist Security Info=False;User ID=YOUR_DB_USER;Password=YOUR_DB_PASSWORD;MultipleActiveResultSets=False;Encrypt=True;TrustServerCertificate=False;Connection Timeout=30";
+                        myConnectionString = ConfigurationManager.AppSettings.Get("dbconnection");
                         MainForm.labelRunMode.Text = "Production";
                     }
                     else
                     {
                         AzureBaseURL = ConfigurationManager.AppSettings.Get("apiurltest");
 
-                        myConnectionString = "Server=tcp:sqlserver.example,1433;Initial Catalog=mmx;Persist Security Info=False;User ID=YOUR_DB_USER;Password=YOUR_DB_PASSWORD;MultipleActiveResultSets=False;Encrypt=True;TrustServerCertificate=False;Connection Timeout=30";
+                        myConnectionString = ConfigurationManager.AppSettings.Get("dbconnectiontest");
                         MainForm.labelRunMode.Text = "Test";
                     }
 
