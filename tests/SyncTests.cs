@@ -10,9 +10,9 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// One sync (RunProcessX, on the window that Program makes) behind the licence check, against the
-    /// stand-ins: an RO file waiting in ROFilePath, an invoice csv in CCC, a newer product update in storage,
-    /// and the Full Product Download box ticked.
+    /// One sync (RunProcess, as the timer starts it, with Sync Now pressed while it runs; on the window that
+    /// Program makes) behind the licence check, against the stand-ins: an RO file waiting in ROFilePath, an
+    /// invoice csv in CCC, a newer product update in storage, and the Full Product Download box ticked.
     /// </summary>
     public class SyncRun
     {
@@ -42,11 +42,23 @@ namespace Tests
             {
                 Helpers.BehindLicence(Install);
                 Helpers.Field<System.Windows.Forms.CheckBox>("checkBoxFullSync").Checked = true;   // as "runfullsync" ticks it
-                Form1.RunProcessX();
+                Form1.RunProcess();
+                Form1.RunProcess();
+                DateTime end = DateTime.Now.AddMinutes(2);
+                while (DateTime.Now < end && !(File.Exists(Install + "process.txt") && Count(Helpers.ScreenLog, "Next Sync at") == Count(Helpers.ScreenLog, "Sync Process Starting...")))
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
                 screen = Helpers.ScreenLog;
                 FullSyncCleared = !Helpers.Field<System.Windows.Forms.CheckBox>("checkBoxFullSync").Checked && !Form1.RUNFULLPRODUCTSYNC;
             });
             ScreenLog = screen;
+        }
+
+        public static int Count(string text, string note)
+        {
+            return text.Split(new[] { note }, StringSplitOptions.None).Length - 1;
         }
 
         public string Received(string kind)
@@ -69,6 +81,12 @@ namespace Tests
             Assert.True(File.Exists(sync.Install + "security.txt"));
             Assert.Contains("Sync Process Finished", sync.ScreenLog);
             Assert.Equal("0", File.ReadAllText(sync.Install + "process.txt").Trim());
+        }
+
+        [Fact]
+        public void SyncNowDuringASyncStartsNoSecondOne()
+        {
+            Assert.Equal(1, SyncRun.Count(sync.ScreenLog, "Sync Process Starting..."));
         }
 
         [Fact]

@@ -836,6 +836,7 @@ namespace welviZo
         public static int timerinterval = 60000;  // 1 minute
 
         public static bool processSyncing = false;
+        private static readonly object syncLock = new object();
         public static string ProgramMutexName = "welviZo";
         public static bool Reprocess = true;
         public static bool Initialized = false;
@@ -1635,6 +1636,13 @@ namespace welviZo
         {
             if (LocalProgramPath != null)
             {
+                // One sync at a time: Sync Now or the timer while a sync runs starts no second one.
+                lock (syncLock)
+                {
+                    if (processSyncing)
+                        return;
+                    processSyncing = true;
+                }
                 DisableProcessTimer();
                 // Sync the non UI thread with the UI thread
                 MainForm.Invoke((MethodInvoker)delegate
@@ -1643,7 +1651,6 @@ namespace welviZo
                     clsDisplay.Hourglass(true);
                 });
 
-                processSyncing = true;
                 Reprocess = true;
 
                 ReadLicense(); // Sets LocalShopID
