@@ -12,7 +12,8 @@ namespace Tests
     /// <summary>
     /// One sync (RunProcess, as the timer starts it, with Sync Now pressed while it runs; on the window that
     /// Program makes) behind the licence check, against the stand-ins: an RO file waiting in ROFilePath, an
-    /// invoice csv in CCC, a newer product update in storage, and the Full Product Download box ticked.
+    /// invoice csv in CCC, an older and a newer product update in storage, and the Full Product Download box
+    /// ticked.
     /// </summary>
     public class SyncRun
     {
@@ -30,6 +31,7 @@ namespace Tests
             CloudBlobContainer productupdates = Blobs.GetContainerReference("productupdates");
             foreach (CloudBlob blob in productupdates.ListBlobs(null, true).OfType<CloudBlob>())
                 blob.Delete();
+            productupdates.GetBlockBlobReference(Helpers.Shop + "/NewProducts20250101.csv").UploadText("an older update");
             productupdates.GetBlockBlobReference(Helpers.Shop + "/NewProducts20991231.csv").UploadText("PRIMER-1,Epoxy primer gray");
 
             Install = Helpers.MakeInstall();
@@ -158,6 +160,7 @@ namespace Tests
         public void NewerProductUpdateIsDownloaded()
         {
             Assert.Equal("PRIMER-1,Epoxy primer gray", File.ReadAllText(sync.Install + "NewProducts20991231.csv"));
+            Assert.False(File.Exists(sync.Install + "NewProducts20250101.csv"));
         }
     }
 }

@@ -2868,8 +2868,8 @@ namespace welviZo
                                     clsDisplay.Note("Downloading product update completed.");
 
                                 }
+                                return true;
                             }
-                            return true;
                         }
 
                     }
