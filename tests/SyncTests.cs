@@ -206,6 +206,7 @@ namespace Tests
         {
             CloudBlobContainer zipfiles = blobs.GetContainerReference("zipfiles");
             zipfiles.GetBlockBlobReference("mmp_" + Helpers.Shop + "_20001.zip").UploadText("an older upload");
+            zipfiles.GetBlockBlobReference("mmp_" + Helpers.Shop + "1_20001.zip").UploadText("another shop's upload");
             Helpers.BehindLicence();
 
             Helpers.Call("Db2XML");
@@ -213,6 +214,7 @@ namespace Tests
 
             var zips = zipfiles.ListBlobs().OfType<CloudBlockBlob>().Where(b => b.Name.StartsWith("mmp_" + Helpers.Shop + "_")).ToList();
             Assert.Equal("mmp_" + Helpers.Shop + "_" + DateTime.UtcNow.ToString("yMMdd") + ".zip", zips.Single().Name);
+            Assert.True(zipfiles.GetBlockBlobReference("mmp_" + Helpers.Shop + "1_20001.zip").Exists());
         }
 
         string ProgramUpdate(string level, string updateRequired)

@@ -2124,7 +2124,7 @@ namespace welviZo
                     foreach (IListBlobItem item in existingBlobs)
                     {
                         string existingName = Path.GetFileName(item.Uri.LocalPath);
-                        if (existingName.Contains("mmp_" + LocalShopID))
+                        if (existingName.Contains("mmp_" + LocalShopID + "_"))
                         {
                             CloudBlob oldBlob = container.GetBlobReference(existingName);
                             oldBlob.Delete();
