@@ -12,14 +12,15 @@ namespace Tests
     /// <summary>
     /// One sync (RunProcess, as the timer starts it, with Sync Now pressed while it runs; on the window that
     /// Program makes) behind the licence check, against the stand-ins: an RO file waiting in ROFilePath, an
-    /// invoice csv in CCC, an older and a newer product update in storage, and the Full Product Download box
-    /// ticked.
+    /// invoice csv in CCC, an older and a newer product update in storage, the Full Product Download box
+    /// ticked, and the clock's zone set so that the sync falls in the database upsync's night slot.
     /// </summary>
     public class SyncRun
     {
         public readonly string Install;
         public readonly string ScreenLog;
         public bool FullSyncCleared;
+        public bool ZipUploaded;
         public readonly CloudBlobClient Blobs = CloudStorageAccount.Parse("UseDevelopmentStorage=true").CreateCloudBlobClient();
 
         public SyncRun()
@@ -33,29 +34,53 @@ namespace Tests
                 blob.Delete();
             productupdates.GetBlockBlobReference(Helpers.Shop + "/NewProducts20250101.csv").UploadText("an older update");
             productupdates.GetBlockBlobReference(Helpers.Shop + "/NewProducts20991231.csv").UploadText("PRIMER-1,Epoxy primer gray");
+            CloudBlobContainer zipfiles = Blobs.GetContainerReference("zipfiles");
+            foreach (CloudBlob blob in zipfiles.ListBlobs().OfType<CloudBlob>().Where(b => b.Name.StartsWith("mmp_" + Helpers.Shop + "_")))
+                blob.Delete();
 
             Install = Helpers.MakeInstall();
             File.Copy(Path.Combine(Helpers.Root, "tests", "data", "roextract.xml"), Install + "ROImport/roextract.xml");
             File.WriteAllText(Install + "CCC/" + Helpers.Shop + "_invoices.csv", "RO-1001,1402.50");
             File.WriteAllText(Install + "Backups/NewProducts20260101.csv", "");
 
+            // The zone makes local time 01:xx, in the night slot, and the upsync is due in this half hour. In a half
+            // hour's last minute this waits for the next one, so that the sync ends in the half hour it began in.
+            if (DateTime.UtcNow.Minute == 30 || DateTime.UtcNow.Minute == 59)
+                System.Threading.Thread.Sleep((61 - DateTime.UtcNow.Second) * 1000);
+            string tz = Environment.GetEnvironmentVariable("TZ");
+            int zone = (1 - DateTime.UtcNow.Hour + 24) % 24;
+            Environment.SetEnvironmentVariable("TZ", "Etc/GMT" + (zone > 14 ? "+" + (24 - zone) : zone > 0 ? "-" + zone : ""));
+            TimeZoneInfo.ClearCachedData();
+            Form1.rnd = new Random();
+            Form1.DatabaseSyncOK = false;
+            Form1.DatabaseSyncIndex = 2 + (DateTime.Now.Minute > 30 ? 1 : 0);
+
             string screen = null;
-            Helpers.OnWindow(() =>
+            try
             {
-                Helpers.BehindLicence(Install);
-                Helpers.Field<System.Windows.Forms.CheckBox>("checkBoxFullSync").Checked = true;   // as "runfullsync" ticks it
-                Form1.RunProcess();
-                Form1.RunProcess();
-                DateTime end = DateTime.Now.AddMinutes(2);
-                while (DateTime.Now < end && !(File.Exists(Install + "process.txt") && Count(Helpers.ScreenLog, "Next Sync at") == Count(Helpers.ScreenLog, "Sync Process Starting...")))
+                Helpers.OnWindow(() =>
                 {
-                    System.Windows.Forms.Application.DoEvents();
-                    System.Threading.Thread.Sleep(20);
-                }
-                screen = Helpers.ScreenLog;
-                FullSyncCleared = !Helpers.Field<System.Windows.Forms.CheckBox>("checkBoxFullSync").Checked && !Form1.RUNFULLPRODUCTSYNC;
-            });
+                    Helpers.BehindLicence(Install);
+                    Helpers.Field<System.Windows.Forms.CheckBox>("checkBoxFullSync").Checked = true;   // as "runfullsync" ticks it
+                    Form1.RunProcess();
+                    Form1.RunProcess();
+                    DateTime end = DateTime.Now.AddMinutes(2);
+                    while (DateTime.Now < end && !(File.Exists(Install + "process.txt") && Count(Helpers.ScreenLog, "Next Sync at") == Count(Helpers.ScreenLog, "Sync Process Starting...")))
+                    {
+                        System.Windows.Forms.Application.DoEvents();
+                        System.Threading.Thread.Sleep(20);
+                    }
+                    screen = Helpers.ScreenLog;
+                    FullSyncCleared = !Helpers.Field<System.Windows.Forms.CheckBox>("checkBoxFullSync").Checked && !Form1.RUNFULLPRODUCTSYNC;
+                });
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
             ScreenLog = screen;
+            ZipUploaded = zipfiles.ListBlobs().OfType<CloudBlob>().Any(b => b.Name.StartsWith("mmp_" + Helpers.Shop + "_"));
         }
 
         public static int Count(string text, string note)
@@ -89,6 +114,13 @@ namespace Tests
         public void SyncNowDuringASyncStartsNoSecondOne()
         {
             Assert.Equal(1, SyncRun.Count(sync.ScreenLog, "Sync Process Starting..."));
+        }
+
+        [Fact]
+        public void DatabaseIsUpsyncedInItsNightSlot()
+        {
+            Assert.Contains("Zip file uploaded succesfully", sync.ScreenLog);
+            Assert.True(sync.ZipUploaded);
         }
 
         [Fact]
