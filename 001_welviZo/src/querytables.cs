@@ -58,7 +58,7 @@ namespace welviZo
                         string rt = getTable1(connstring, tablenames[i], lastdate, sw, swerrs);
                         if (!rt.Equals("OK"))
                         {
-                            sw.WriteLine("<error dataset=\"" + tablenames[i] + "\">" + rt + "</error>");
+                            sw.WriteLine("<error dataset=\"" + tablenames[i] + "\">" + System.Security.SecurityElement.Escape(rt) + "</error>");
                             errcnt++;
                         }
                     }
@@ -98,9 +98,10 @@ namespace welviZo
             try
             {
                 using (OleDbConnection objConn = new OleDbConnection(connstr))
+                using (OleDbCommand objCmd = new OleDbCommand(sqlstr, objConn))
                 {
                     objConn.Open();
-                    OleDbDataReader objRdr = new OleDbCommand(sqlstr, objConn).ExecuteReader();
+                    OleDbDataReader objRdr = objCmd.ExecuteReader();
                     DataTable colschema = objRdr.GetSchemaTable();
                     String[] colnames = new String[objRdr.FieldCount];
 
@@ -172,6 +173,7 @@ namespace welviZo
                             sw2.WriteLine(excr.Message + "; fld=" + oldfldnam + "; val=" + oldfldval + "; origval=" + origval);
                         }
                     }
+                    objRdr.Close();
 
                 }
             }
