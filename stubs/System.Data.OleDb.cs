@@ -176,6 +176,7 @@ namespace System.Data.OleDb
         public override object this[string name] { get { return GetValue(GetOrdinal(name)); } }
         public override int Depth { get { return m_reader.Depth; } }
         public override bool IsClosed { get { return m_reader.IsClosed; } }
+        public override void Close() { m_reader.Close(); }
         public override bool NextResult() { return m_reader.NextResult(); }
         public override System.Collections.IEnumerator GetEnumerator() { return m_reader.GetEnumerator(); }
         public override long GetBytes(int i, long offset, byte[] buffer, int bufferOffset, int length) { return m_reader.GetBytes(i, offset, buffer, bufferOffset, length); }

@@ -2277,7 +2277,7 @@ namespace welviZo
                     query = "Select * From Up18ROHeader WHERE NeedSync = 1";
                     using (OleDbCommand command = new OleDbCommand(query, connection))
                     {
-                        OleDbDataReader reader = command.ExecuteReader();
+                        using (OleDbDataReader reader = command.ExecuteReader())
                         while (reader.Read())
                         {
                             localid = reader.GetString(reader.GetOrdinal("ROHeaderID"));
@@ -2321,7 +2321,7 @@ namespace welviZo
                                 using (OleDbCommand command2 = new OleDbCommand(query, connection))
                                 {
                                     command2.Parameters.AddWithValue("@roheaderid", localid);
-                                    OleDbDataReader reader2 = command2.ExecuteReader();
+                                    using (OleDbDataReader reader2 = command2.ExecuteReader())
                                     while (reader2.Read())
                                     {
                                         detailid = reader2.GetInt32(reader2.GetOrdinal("RODetailID"));
@@ -2403,7 +2403,7 @@ namespace welviZo
                                     {
                                         command3.Parameters.Add("@dateuploaded", OleDbType.Date).Value = DateTime.Now;
                                         command3.Parameters.AddWithValue("@roheaderid", localid);
-                                        OleDbDataReader reader3 = command3.ExecuteReader();
+                                        using (OleDbDataReader reader3 = command3.ExecuteReader())
                                         if (reader3.RecordsAffected > 0)
                                         {
                                             clsDisplay.Note("Uploading Invoice successful");
@@ -2518,8 +2518,8 @@ namespace welviZo
                             query = "Select * From Up18ProductDownload Where AzureProductID = " + prodid;
                             using (OleDbCommand command = new OleDbCommand(query, connection))
                             {
-                                OleDbDataReader reader = command.ExecuteReader();
-                                exists = reader.HasRows;
+                                using (OleDbDataReader reader = command.ExecuteReader())
+                                    exists = reader.HasRows;
                             }
                             if (!exists)
                             {

@@ -18,23 +18,25 @@ namespace welviZo
             bool Success = false;
             try
             {
-                Process proc = new Process();
-                proc.StartInfo.FileName = EXEFileName;
-                proc.StartInfo.Arguments = Args;
-                proc.StartInfo.WindowStyle = WindowStyle;
-                proc.Start();
-                if (WaitForExit)
+                using (Process proc = new Process())
                 {
-                    // A WaitMS of zero or less waits with no time limit.
-                    if (WaitMS > 0)
+                    proc.StartInfo.FileName = EXEFileName;
+                    proc.StartInfo.Arguments = Args;
+                    proc.StartInfo.WindowStyle = WindowStyle;
+                    proc.Start();
+                    if (WaitForExit)
                     {
-                        proc.WaitForExit(WaitMS);
-                    }
-                    else
-                    {
-                        proc.WaitForExit();
-                    }
+                        // A WaitMS of zero or less waits with no time limit.
+                        if (WaitMS > 0)
+                        {
+                            proc.WaitForExit(WaitMS);
+                        }
+                        else
+                        {
+                            proc.WaitForExit();
+                        }
 
+                    }
                 }
                 // A timed wait that runs out still counts as success; the process may still be
                 // running.
