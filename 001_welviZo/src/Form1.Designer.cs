@@ -1655,7 +1655,7 @@ namespace welviZo
 
                 ReadLicense(); // Sets LocalShopID
                 var form = MainForm;
-                form.SHOPID = LocalShopID;
+                form.Invoke((MethodInvoker)delegate { form.SHOPID = LocalShopID; });
 
                 if(LocalShopID.Length > 0)
                 {
@@ -3058,8 +3058,8 @@ namespace welviZo
             gId = gId + (NumericToChar60(rightNow.Day));
             gId = gId + (NumericToChar60(rightNow.Hour));
 
-            gId = gId + (string.Format(rightNow.Minute.ToString(), "00"));
-            gId = gId + (string.Format(rightNow.Second.ToString(), "00"));
+            gId = gId + (rightNow.Minute.ToString("00"));
+            gId = gId + (rightNow.Second.ToString("00"));
 
             if (GenCounter.Length == 0)
             {
