@@ -65,12 +65,9 @@ function route(req, res, body) {
 
   if (req.method === 'POST' && url === '/mmeapi4/upsync_invoices') {
     let invoices;
-    try {
-      invoices = JSON.parse(body);
-      if (typeof invoices === 'string') invoices = JSON.parse(invoices);  // a JSON string that holds the array
-    } catch (e) { invoices = null; }
+    try { invoices = JSON.parse(body); } catch (e) { invoices = null; }
     if (!Array.isArray(invoices)) return reply(res, 200, result(false, 'Invoices not taken', 'The body is no JSON array of invoices.'));
-    keep('invoices.json', JSON.stringify(invoices, null, 1));
+    keep('invoices.json', body);
     return reply(res, 200, result(true, `${invoices.length} invoices taken`));
   }
 
