@@ -118,9 +118,12 @@ namespace Tests
                 catch (Exception ex) { error = ex; }
                 finally
                 {
-                    // The tray icon is taken down first, as CloseMainWindow does; left up, its finalizer hangs under Mono.
-                    if (!Form1.MainForm.IsDisposed) Field<NotifyIcon>("notifyIcon").Visible = false;
-                    if (!Form1.MainForm.IsDisposed) Form1.MainForm.Dispose();
+                    if (!Form1.MainForm.IsDisposed)
+                    {
+                        // The tray icon is taken down first, as CloseMainWindow does; left up, its finalizer hangs under Mono.
+                        Field<NotifyIcon>("notifyIcon").Visible = false;
+                        Form1.MainForm.Dispose();
+                    }
                     Form1.MainForm = null;
                 }
             });
@@ -129,6 +132,16 @@ namespace Tests
             thread.Join();
             if (error != null)
                 throw new Exception("on the window: " + error.Message, error);
+        }
+
+        /// <summary>Lets the window's messages (the window manager's answers, Invoke from a sync) arrive until done.</summary>
+        public static void WaitFor(Func<bool> done, int seconds = 3)
+        {
+            for (int i = 0; i < seconds * 10 && !done(); i++)
+            {
+                Thread.Sleep(100);
+                Application.DoEvents();
+            }
         }
 
         /// <summary>Does the action on the next dialog that opens over the window.</summary>

@@ -64,12 +64,7 @@ namespace Tests
                     Helpers.Field<System.Windows.Forms.CheckBox>("checkBoxFullSync").Checked = true;   // as "runfullsync" ticks it
                     Form1.RunProcess();
                     Form1.RunProcess();
-                    DateTime end = DateTime.Now.AddMinutes(2);
-                    while (DateTime.Now < end && !(File.Exists(Install + "process.txt") && Count(Helpers.ScreenLog, "Next Sync at") == Count(Helpers.ScreenLog, "Sync Process Starting...")))
-                    {
-                        System.Windows.Forms.Application.DoEvents();
-                        System.Threading.Thread.Sleep(20);
-                    }
+                    Helpers.WaitFor(() => File.Exists(Install + "process.txt") && Count(Helpers.ScreenLog, "Next Sync at") == Count(Helpers.ScreenLog, "Sync Process Starting..."), 120);
                     screen = Helpers.ScreenLog;
                     FullSyncCleared = !Helpers.Field<System.Windows.Forms.CheckBox>("checkBoxFullSync").Checked && !Form1.RUNFULLPRODUCTSYNC;
                 });

@@ -18,16 +18,6 @@ namespace Tests
             Helpers.StubsFirstOnPath();
         }
 
-        /// <summary>Lets the window manager's answers arrive.</summary>
-        static void WaitFor(Func<bool> done)
-        {
-            for (int i = 0; i < 30 && !done(); i++)
-            {
-                Thread.Sleep(100);
-                Application.DoEvents();
-            }
-        }
-
         [Fact]
         public void ScreenLogIsCopiedToTheClipboardAndCleared()
         {
@@ -137,14 +127,14 @@ namespace Tests
                 foreach (string handler in new[] { "mnuTrayOpen_Click", "notifyIcon_DoubleClick", "notifyIcon_BalloonTipClicked" })
                 {
                     Helpers.Call(handler, null, EventArgs.Empty);
-                    WaitFor(() => Form1.MainForm.Visible);
+                    Helpers.WaitFor(() => Form1.MainForm.Visible);
                     Assert.True(Form1.MainForm.Visible, handler);
                     Form1.MainForm.Hide();
                 }
 
                 Helpers.Call("mnuTrayOpen_Click", null, EventArgs.Empty);
                 Form1.MainForm.WindowState = FormWindowState.Minimized;
-                WaitFor(() => !Form1.MainForm.Visible);
+                Helpers.WaitFor(() => !Form1.MainForm.Visible);
                 Assert.False(Form1.MainForm.Visible, "minimized");
             });
         }
