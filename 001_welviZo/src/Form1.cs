@@ -880,14 +880,14 @@ namespace welviZo
             Form1.EnableMenuItem(Form1.GetSystemMenu(f.Handle, false), 0xF060, 0x00000001);
         }
 
-        #region "DLL imports, GetSystemBMenu, EnableMenuItem"
+        #region "DLL imports, GetSystemMenu, EnableMenuItem"
         [DllImport("user32")]
         public static extern IntPtr GetSystemMenu(IntPtr hWnd, bool bRevert);
 
         [DllImport("user32")]
         public static extern bool EnableMenuItem(IntPtr hMenu, uint itemId, uint uEnable);
 
-        #endregion "DLL imports, GetSystemBMenu, EnableMenuItem"
+        #endregion "DLL imports, GetSystemMenu, EnableMenuItem"
 
         public static bool IsSingleInstance(String MutexName)
         {
@@ -1991,50 +1991,50 @@ namespace welviZo
                         List<SupplierDataInterfaceRODataRepairOrdersRO> ros = model.DataInterface.ROData.RepairOrders.RO.ToList();
   
                         int recNum = 1;
-                        foreach (SupplierDataInterfaceRODataRepairOrdersRO or in ros)
+                        foreach (SupplierDataInterfaceRODataRepairOrdersRO repairOrder in ros)
                         {
-                            ro rien = new ro();
+                            ro roItem = new ro();
 
-                            rien.ronumber = or.RONumber.ToString();
-                            rien.insurancecompanynamefield = or.InsuranceCompanyName;
-                            rien.jobnumber = or.JobNumber;
-                            rien.salestaxtotalfield = or.SalesTaxTotal;
-                            rien.grosstotalfield = or.GrossTotal;
-                            rien.vehiclevin = or.VehicleInfo.VIN;
-                            rien.vehicleyear = or.VehicleInfo.Year;
-                            rien.vehiclemake = or.VehicleInfo.Make;
-                            rien.vehiclemodel = or.VehicleInfo.Model;
-                            rien.bodystyle = or.VehicleInfo.BodyStyle;
-                            rien.mileage = or.VehicleInfo.MileageIn.ToString();
-                            rien.colorinterior = or.VehicleInfo.InteriorColor;
-                            rien.colorexterior = or.VehicleInfo.ExteriorColor;
-                            rien.trimcode = or.VehicleInfo.TrimCode.ToString();
-                            rien.trimpkg = or.VehicleInfo.TrimPackage.ToString();
-                            rien.estimator = or.Estimator.EstimatorName;
+                            roItem.ronumber = repairOrder.RONumber.ToString();
+                            roItem.insurancecompanynamefield = repairOrder.InsuranceCompanyName;
+                            roItem.jobnumber = repairOrder.JobNumber;
+                            roItem.salestaxtotalfield = repairOrder.SalesTaxTotal;
+                            roItem.grosstotalfield = repairOrder.GrossTotal;
+                            roItem.vehiclevin = repairOrder.VehicleInfo.VIN;
+                            roItem.vehicleyear = repairOrder.VehicleInfo.Year;
+                            roItem.vehiclemake = repairOrder.VehicleInfo.Make;
+                            roItem.vehiclemodel = repairOrder.VehicleInfo.Model;
+                            roItem.bodystyle = repairOrder.VehicleInfo.BodyStyle;
+                            roItem.mileage = repairOrder.VehicleInfo.MileageIn.ToString();
+                            roItem.colorinterior = repairOrder.VehicleInfo.InteriorColor;
+                            roItem.colorexterior = repairOrder.VehicleInfo.ExteriorColor;
+                            roItem.trimcode = repairOrder.VehicleInfo.TrimCode.ToString();
+                            roItem.trimpkg = repairOrder.VehicleInfo.TrimPackage.ToString();
+                            roItem.estimator = repairOrder.Estimator.EstimatorName;
 
                             double bodyHours = 0;
                             double paintHours = 0;
 
-                            if (or.LaborTypes != null && or.LaborTypes.Length > 0)
+                            if (repairOrder.LaborTypes != null && repairOrder.LaborTypes.Length > 0)
                             {
-                                for (int i = 0; i < or.LaborTypes.Length; i++)
+                                for (int i = 0; i < repairOrder.LaborTypes.Length; i++)
                                 {
-                                    if (or.LaborTypes[i].Description.ToLower() == "body")
+                                    if (repairOrder.LaborTypes[i].Description.ToLower() == "body")
                                     {
-                                        bodyHours += double.Parse(or.LaborTypes[i].Hours.ToString());
+                                        bodyHours += double.Parse(repairOrder.LaborTypes[i].Hours.ToString());
                                     }
 
-                                    if (or.LaborTypes[i].Description.ToLower() == "refinish")
+                                    if (repairOrder.LaborTypes[i].Description.ToLower() == "refinish")
                                     {
-                                        paintHours += double.Parse(or.LaborTypes[i].Hours.ToString());
+                                        paintHours += double.Parse(repairOrder.LaborTypes[i].Hours.ToString());
                                     }
                                 }
                             }
 
-                            m_rolist.ros.Add(rien);
-                            w.Write(string.Format("{0}|{1}|{2}|{3}|{4}|{5}|{6}|", recNum, rien.ronumber, rien.insurancecompanynamefield, rien.jobnumber, rien.salestaxtotalfield, rien.grosstotalfield, rien.vehiclevin));
-                            w.Write(string.Format("{0}|{1}|{2}|{3}|{4}|", rien.vehicleyear, rien.vehiclemake, rien.vehiclemodel, rien.bodystyle, rien.mileage));
-                            w.WriteLine(string.Format("{0}|{1}|{2}|{3}|{4}|{5}|{6}", rien.colorinterior, rien.colorexterior, rien.trimcode, rien.trimpkg, rien.estimator, bodyHours, paintHours));
+                            m_rolist.ros.Add(roItem);
+                            w.Write(string.Format("{0}|{1}|{2}|{3}|{4}|{5}|{6}|", recNum, roItem.ronumber, roItem.insurancecompanynamefield, roItem.jobnumber, roItem.salestaxtotalfield, roItem.grosstotalfield, roItem.vehiclevin));
+                            w.Write(string.Format("{0}|{1}|{2}|{3}|{4}|", roItem.vehicleyear, roItem.vehiclemake, roItem.vehiclemodel, roItem.bodystyle, roItem.mileage));
+                            w.WriteLine(string.Format("{0}|{1}|{2}|{3}|{4}|{5}|{6}", roItem.colorinterior, roItem.colorexterior, roItem.trimcode, roItem.trimpkg, roItem.estimator, bodyHours, paintHours));
                             recNum++;
 
 
@@ -2826,9 +2826,9 @@ namespace welviZo
                             }
                             if(localfilename != "")
                             {
-                                if (long.TryParse(blobDT, out long A) && long.TryParse(localfilename, out long B))
+                                if (long.TryParse(blobDT, out long blobNumber) && long.TryParse(localfilename, out long localNumber))
                                 {
-                                    if (A > B)
+                                    if (blobNumber > localNumber)
                                     {
                                         isNewer = true;
                                     }
@@ -2845,9 +2845,9 @@ namespace welviZo
                                 }
                                 if (localfilename != "")
                                 {
-                                    if (long.TryParse(blobDT, out long A) && long.TryParse(localfilename, out long B))
+                                    if (long.TryParse(blobDT, out long blobNumber) && long.TryParse(localfilename, out long localNumber))
                                     {
-                                        if (A > B)
+                                        if (blobNumber > localNumber)
                                         {
                                             isNewer = true;
                                         }
@@ -3064,8 +3064,8 @@ namespace welviZo
             if (GenCounter.Length == 0)
             {
                 Random rnd = new Random();
-                int month = rnd.Next();
-                string value = String.Format("{0:0000}", month);
+                int randomNumber = rnd.Next();
+                string value = String.Format("{0:0000}", randomNumber);
 
                 GenCounter = (value.Substring((value.Length - 4), 4));
             }
@@ -3089,10 +3089,9 @@ namespace welviZo
             return new string(chars);
         }
 
-        public static string Mid(string s, int a, int b) 
+        public static string Mid(string s, int start, int length) 
         {
-            string t =s.Substring(a - 1, b);
-            return t;
+            return s.Substring(start - 1, length);
         }
         private static string IDGenerator(string previousID)
         {
@@ -3111,9 +3110,9 @@ namespace welviZo
                 }
                 else
                 {
-                    char b7 = (Convert.ToChar((Convert.ToByte(char.Parse(previousID.Substring(((previousID.Length - 1)), 1)))) + 1));
-                    string b5 = (previousID.Substring(0, (gLength - 1)));
-                    g = b5 + b7.ToString();
+                    char nextChar = (Convert.ToChar((Convert.ToByte(char.Parse(previousID.Substring(((previousID.Length - 1)), 1)))) + 1));
+                    string prefix = (previousID.Substring(0, (gLength - 1)));
+                    g = prefix + nextChar.ToString();
                 }
 
                 return g;
@@ -3138,9 +3137,9 @@ namespace welviZo
                             }
                             else
                             {
-                                string tstr = Mid(g, i - 1, 1);
-                                char b7 = (Convert.ToChar((Convert.ToByte(char.Parse(tstr))) + 1));
-                                g = Mid(g, i - 1, b7);
+                                string previousChar = Mid(g, i - 1, 1);
+                                char nextChar = (Convert.ToChar((Convert.ToByte(char.Parse(previousChar))) + 1));
+                                g = Mid(g, i - 1, nextChar);
                             }
                         }
                     }
