@@ -1085,8 +1085,7 @@ namespace welviZo
 
         static bool CheckConnect()
         {
-            bool conn = true;
-            return conn;
+            return true;
         }
 
         #region "GetLocalInfo"
@@ -1471,8 +1470,7 @@ namespace welviZo
                 return false;
 
 
-            var form = MainForm;
-            form.SHOPID = LocalShopID;
+            MainForm.SHOPID = LocalShopID;
 
             clsDisplay.Note("InitData Passed! Begin Processing tables...");
             Initialized = true;
@@ -1558,7 +1556,6 @@ namespace welviZo
                 IRestResponse response = client.Execute(request);
                 if (response.IsSuccessful)
                 {
-                    var thisResponse = response.Content;
                     APITokenResultMsg newTokenResult = JsonConvert.DeserializeObject<APITokenResultMsg>(response.Content);
                     if (newTokenResult.access_token != string.Empty)
                     {
@@ -1654,8 +1651,7 @@ namespace welviZo
                 Reprocess = true;
 
                 ReadLicense(); // Sets LocalShopID
-                var form = MainForm;
-                form.Invoke((MethodInvoker)delegate { form.SHOPID = LocalShopID; });
+                MainForm.Invoke((MethodInvoker)delegate { MainForm.SHOPID = LocalShopID; });
 
                 if(LocalShopID.Length > 0)
                 {
@@ -1758,7 +1754,6 @@ namespace welviZo
                 IRestResponse response = client.Execute(request);
                 if (response.IsSuccessful)
                 {
-                    var thisResponse = response.Content;
                     APIResultMsg apiResult = JsonConvert.DeserializeObject<APIResultMsg>(response.Content);
                     if (apiResult.issuccessful)
                     {
@@ -1831,7 +1826,6 @@ namespace welviZo
 
 
                     clsDisplay.Note("Ready to send invoice xmlro file...");
-                    FileInfo fi = new FileInfo(strFullFile);
 
                     string newFile = Path.Combine(xmlDIR, LocalShopID + "_roextract.xmlro");
 
@@ -2173,9 +2167,8 @@ namespace welviZo
                     }
                 }
             }
-            String ldbp = LocaldBPath;
-            ds.WriteXmlSchema(ldbp.Replace(".mdb", ".schema.xml"));
-            ds.WriteXml(ldbp.Replace(".mdb", ".xml"));
+            ds.WriteXmlSchema(LocaldBPath.Replace(".mdb", ".schema.xml"));
+            ds.WriteXml(LocaldBPath.Replace(".mdb", ".xml"));
         }
 
         private static void FillTable(DataSet dataSet, OleDbConnection conn, string tableName)
@@ -2311,7 +2304,7 @@ namespace welviZo
                                 refinishhrs = val;
                             }    
 
-                            isactive = reader.GetByte(reader.GetOrdinal("IsActive"))==1 ? true:false;
+                            isactive = reader.GetByte(reader.GetOrdinal("IsActive")) == 1;
                             if (localid != "")
                             {
                                 iitems = new List<invoiceitemmodel>();
@@ -2393,7 +2386,6 @@ namespace welviZo
                             IRestResponse response = client.Execute(request);
                             if (response.IsSuccessful)
                             {
-                                var thisResponse = response.Content;
                                 APIResultMsg resultMsg = JsonConvert.DeserializeObject<APIResultMsg>(response.Content);
                                 if (resultMsg.issuccessful)
                                 {
@@ -2435,8 +2427,6 @@ namespace welviZo
         {
             bool bReturn = true;
 
-            string ID = "";
-            string ID2 = "";
             string query = "";
             bool exists = false;
 
@@ -2464,8 +2454,7 @@ namespace welviZo
                 IRestResponse response = client.Execute(request);
                 if (response.IsSuccessful)
                 {
-                    var thisResponse = response.Content;
-                    productList = JsonConvert.DeserializeObject<Products[]>(thisResponse);
+                    productList = JsonConvert.DeserializeObject<Products[]>(response.Content);
                     clsDisplay.Note("Downloading Products...");
                 }
                 else
@@ -2507,9 +2496,6 @@ namespace welviZo
                         string manufacturer = p.manufacturer;
                         string vendoruom = p.vendoruom;
 
-                        ID = productcode;
-                        ID2 = vendoruom;
-
                         // Process the data
                         using (OleDbConnection connection = new OleDbConnection(mdbConnectionString))
                         {
@@ -2547,11 +2533,11 @@ namespace welviZo
                             using (OleDbCommand command = new OleDbCommand(query, connection))
                             {
                                 command.CommandType = CommandType.Text;
-                                command.Parameters.Add("@productid", OleDbType.VarChar, 25).Value = ID;
+                                command.Parameters.Add("@productid", OleDbType.VarChar, 25).Value = productcode;
                                 command.Parameters.Add("@productname", OleDbType.VarChar, 50).Value = productname;
-                                command.Parameters.Add("@barcode", OleDbType.VarChar, 50).Value = barcode1 == null ? ID + "-" + ID2 : barcode1;
+                                command.Parameters.Add("@barcode", OleDbType.VarChar, 50).Value = barcode1 == null ? productcode + "-" + vendoruom : barcode1;
                                 command.Parameters.Add("@vendorid", OleDbType.Integer).Value = vendorid;
-                                command.Parameters.Add("@vendoruom", OleDbType.VarChar, 15).Value = ID2;
+                                command.Parameters.Add("@vendoruom", OleDbType.VarChar, 15).Value = vendoruom;
                                 command.Parameters.Add("@vendorusize", OleDbType.Integer).Value = qtypoconv;
                                 command.Parameters.Add("@qtymin", OleDbType.Integer).Value = reorderpoint;
                                 command.Parameters.Add("@manufacturer", OleDbType.VarChar, 50).Value = manufacturer == null ? "" : manufacturer;
@@ -2627,8 +2613,7 @@ namespace welviZo
                 IRestResponse response = client.Execute(request);
                 if (response.IsSuccessful)
                 {
-                    var thisResponse = response.Content;
-                    breakoutList = JsonConvert.DeserializeObject<ProductBreakout[]>(thisResponse);
+                    breakoutList = JsonConvert.DeserializeObject<ProductBreakout[]>(response.Content);
                     clsDisplay.Note("Downloading Product UoM Conversions...");
                 }
                 else
@@ -2733,12 +2718,12 @@ namespace welviZo
 
         private static string Quote(string str)
         {
-            return String.Concat("\"" + str + "\"");
+            return "\"" + str + "\"";
         }
 
         private static string SingleQuote(string str)
         {
-            return String.Concat("\'" + str + "\'");
+            return "\'" + str + "\'";
         }
 
         public static long ObjectToInt64(object objValue)
@@ -3157,18 +3142,16 @@ namespace welviZo
             //if char60 is less than 60 char it wont work in objects with two levels of branching
             if (("0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ~!@$^&()_+-=[]{}|\\:;<>/.,%".Length) < 60)
             {
-                string a = numValue.ToString();
-                return a;
+                return numValue.ToString();
             }
             else
             {
                 if (("0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ~!@$^&()_+-=[]{}|\\:;<>/.,%".Length) < numValue)
                 {
-                    string b = numValue.ToString();
-                    return b;
+                    return numValue.ToString();
                 }
                 else
-                    return ("0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ~!@$^&()_+-=[]{}|\\:;<>/.,%".Substring((numValue + 1), 1).ToString());
+                    return ("0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ~!@$^&()_+-=[]{}|\\:;<>/.,%".Substring((numValue + 1), 1));
             }
         }
 
