@@ -20,7 +20,7 @@ namespace welviZo
             // Tables exported in this order; each becomes a run of r elements inside one data
             // root.
             string[] tablenames = new string[] { "Up18POHeader", "Up18PODetail", "Up18ROHeader", "Up18RODetail", "Up18Product", "Up18Technician" };
-            // The path is joined without a separator, so m_exepath must end with a backslash.
+            // The path is joined without a separator, so m_exepath must end with a directory separator.
             string connstring = @"Provider = Microsoft.Jet.OLEDB.4.0;Data Source =" + this.m_exepath + this.m_mdbname;
             string lastdate = "";
             string monitorini = Path.Combine(this.m_exepath, "clsmonitor.ini");
@@ -55,7 +55,7 @@ namespace welviZo
                         
                         // Any result other than "OK" is the exception message, written into the
                         // export as an error element.
-                        string rt = getTable1(connstring, tablenames[i], lastdate, sw, swerrs);
+                        string rt = getTable(connstring, tablenames[i], lastdate, sw, swerrs);
                         if (!rt.Equals("OK"))
                         {
                             sw.WriteLine("<error dataset=\"" + tablenames[i] + "\">" + System.Security.SecurityElement.Escape(rt) + "</error>");
@@ -68,26 +68,25 @@ namespace welviZo
                     // checking was requested.
                     if ((errcnt == 0) && (checklastdate))
                     {
-                        using (StreamWriter sw2 = new StreamWriter(monitorini))
+                        using (StreamWriter swini = new StreamWriter(monitorini))
                         {
                             // Today's date, e.g. "lastdate:2024-03-05", is written so the next run
                             // can read it after the colon.
-                            sw2.WriteLine(string.Format("lastdate:{0}", DateTime.Today.ToString("yyyy-MM-dd")));
-                            sw2.Flush();
-                            sw2.Close();
+                            swini.WriteLine(string.Format("lastdate:{0}", DateTime.Today.ToString("yyyy-MM-dd")));
+                            swini.Flush();
+                            swini.Close();
                         }
                     }
                 }
             }
             
         }
-        public string getTable1(string connstr, string filename, string lastdate, StreamWriter sw, StreamWriter sw2)
+        public string getTable(string connstr, string tablename, string lastdate, StreamWriter sw, StreamWriter swerrs)
         {
-            filename.Replace(".xmldb", "_errorlog.txt");
-            string sqlstr = "select * from " + filename;
+            string sqlstr = "select * from " + tablename;
             // Both branches build the same query, so lastdate does not filter rows.
             if (lastdate.Length > 0)
-                sqlstr = "select * from " + filename;
+                sqlstr = "select * from " + tablename;
 
 
             string rtstr = "OK";
@@ -125,7 +124,7 @@ namespace welviZo
                     while (objRdr.Read())
                     {
                         // cnt numbers rows from 1 and only advances when a row is written.
-                        StringBuilder row = new StringBuilder("<r fn=\"" + filename + "\" cnt=\"" + cnt + "\" ");
+                        StringBuilder row = new StringBuilder("<r fn=\"" + tablename + "\" cnt=\"" + cnt + "\" ");
                         try
                         {
 
@@ -169,8 +168,8 @@ namespace welviZo
                         catch (Exception excr)
                         {
                             // A failed row is logged and skipped; the rest of the table continues.
-                            sw2.WriteLine(filename + ": row=" + cnt + ": " + excr.Message);
-                            sw2.WriteLine(excr.Message + "; fld=" + oldfldnam + "; val=" + oldfldval + "; origval=" + origval);
+                            swerrs.WriteLine(tablename + ": row=" + cnt + ": " + excr.Message);
+                            swerrs.WriteLine(excr.Message + "; fld=" + oldfldnam + "; val=" + oldfldval + "; origval=" + origval);
                         }
                     }
                     objRdr.Close();
