@@ -131,7 +131,7 @@ namespace MMProgUpdate
                 Thread.Sleep(1000);
             }
         }
-        private static void KillInstaller()
+        private static void CleanupInstaller()
         {
             LogAdd("Cleanup of installer files and folder..." + filepathZip);
             Directory.Delete(Path.GetDirectoryName(filepathZip), true);
@@ -160,7 +160,7 @@ namespace MMProgUpdate
                     exitCode = theProcess.ExitCode;
                     LogAdd("ExitCode: " + exitCode);
                     Thread.Sleep(2000);
-                    KillInstaller();
+                    CleanupInstaller();
                     LogAdd("Program Update completed!");
                     // A Unix exit status keeps only the low 8 bits of the code that the installer returns.
                     if (exitCode == (Environment.OSVersion.Platform == PlatformID.Unix ? RestartExitCode & 0xFF : RestartExitCode))
